@@ -140,7 +140,7 @@ namespace Torvoza.Eip
                     {
                         // A fresh empty dataset is loaded with the CustomerVip schema, and any
                         // rows that come with it are cleared so that only the new member is saved.
-                        DataSet data = CustomerVip.SelectByID("", false);
+                        DataSet data = Torvoza.Vip.Agent.CustomerVip.SelectByID("", false);
                         data.Tables["CustomerVip"].Rows.Clear();
                         data.Tables["CustomerVipChildren"].Rows.Clear();
                         DataRow dr = data.Tables["CustomerVip"].NewRow();
@@ -229,7 +229,7 @@ namespace Torvoza.Eip
                         }
                         // Save creates the member keyed by mobile, and the mobile is returned
                         // whatever ScanType is.
-                        CustomerVip.Save(data, false, strMobile, false, GlobalObject.UserID);//新增会员
+                        Torvoza.Vip.Agent.CustomerVip.Save(data, false, strMobile, false, GlobalObject.UserID);//新增会员
                         return strMobile;
                     }             
                 }
