@@ -1,4 +1,4 @@
-// The host's part: sets the database and the logged-in cashier from App.config, asks the factory
+// The host's part: sets the database and the logged-in cashier from App.config, starts the platforms' stand-in on loopback, asks the factory
 // for the platform's class and downloads the scanned member.
 using System;
 using System.Collections.Generic;
@@ -22,6 +22,7 @@ namespace Example
             GlobalObject.ShopID = ConfigurationManager.AppSettings["ShopID"];
             GlobalObject.UserID = ConfigurationManager.AppSettings["UserID"];
             GlobalObject.UserName = ConfigurationManager.AppSettings["UserName"];
+            Stubs.PlatformServer.Start(ConfigurationManager.AppSettings["PlatformUrl"], ConfigurationManager.AppSettings["PlatformData"]);
 
             VIPExtendObject api = VIPExtendFactory.GetCustomerVIPApi(args[0]);
             if (api == null)

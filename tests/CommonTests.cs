@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using Stubs;
 using Xunit;
 
@@ -9,11 +7,6 @@ namespace Torvoza.Eip.Tests
 {
     public class CommonTests : DatabaseTest
     {
-        private static string Md5(string text)
-        {
-            return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text)));
-        }
-
         [Fact]
         public void PasswordIsTheHashOfMemberAndDefault()
         {

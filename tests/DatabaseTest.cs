@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using Microsoft.Data.Sqlite;
 using Torvoza.Core;
 using Xunit;
@@ -22,6 +24,11 @@ namespace Torvoza.Eip.Tests
             GlobalObject.ShopID = "S001";
             GlobalObject.UserID = "U001";
             GlobalObject.UserName = "收银员";
+        }
+
+        protected static string Md5(string text)
+        {
+            return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text)));
         }
 
         public void Dispose()

@@ -1,0 +1,138 @@
+// Stand-in for the platforms' open API servers (Weimob): one HttpListener on a loopback address
+// that answers from the data file platforms.json, computing each answer from the request and the
+// data. The fixed https hosts that the plug-ins name are mapped onto it with
+// WebRequest.RegisterPrefix, so no request leaves this machine.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+
+namespace Stubs
+{
+    /// <summary>
+    /// 平台开放接口（本机替身）
+    /// </summary>
+    public static class PlatformServer
+    {
+        /// <summary>
+        /// 平台数据（platforms.json）
+        /// </summary>
+        public static JsonObject Data;
+        private static HttpListener listener;
+        private static string baseUrl;
+
+        #region 启动
+        /// <summary>
+        /// 读入平台数据；首次调用时在 url（如 http://127.0.0.1:18700/）上启动服务并映射平台域名
+        /// </summary>
+        public static void Start(string url, string dataFile)
+        {
+            Data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, dataFile))).AsObject();
+            if (listener != null)
+                return;
+            baseUrl = url.TrimEnd('/');
+            listener = new HttpListener();
+            listener.Prefixes.Add(baseUrl + "/");
+            listener.Start();
+            Task.Run(Serve);
+            foreach (string host in new[] { "https://dopen.weimob.com" })
+                WebRequest.RegisterPrefix(host, new Loopback());
+        }
+
+        /// <summary>
+        /// 把平台域名的请求改发到本机服务
+        /// </summary>
+        private class Loopback : IWebRequestCreate
+        {
+            public WebRequest Create(Uri uri)
+            {
+                return WebRequest.CreateHttp(baseUrl + uri.PathAndQuery);
+            }
+        }
+
+        private static async Task Serve()
+        {
+            while (true)
+            {
+                HttpListenerContext context = await listener.GetContextAsync();
+                try
+                {
+                    HttpListenerRequest request = context.Request;
+                    string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
+                    string path = request.Url.AbsolutePath;
+                    JsonObject answer = null;
+                    if (path.StartsWith("/api/1_0/"))
+                        answer = Weimob(request.QueryString["accesstoken"], path.Substring("/api/1_0/".Length), JsonNode.Parse(body));
+                    if (answer == null)
+                    {
+                        context.Response.StatusCode = 404;
+                        continue;
+                    }
+                    byte[] bytes = Encoding.UTF8.GetBytes(answer.ToJsonString());
+                    context.Response.ContentType = "application/json;charset=UTF-8";
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                }
+                catch
+                {
+                    context.Response.StatusCode = 500;
+                }
+                finally
+                {
+                    context.Response.Close();
+                }
+            }
+        }
+        #endregion
+
+        #region 微盟
+        private static JsonObject Weimob(string accessToken, string api, JsonNode body)
+        {
+            JsonNode weimob = Data["weimob"];
+            if (accessToken != weimob["accesstoken"].ToString())
+                return WeimobAnswer(40001, "invalid accesstoken", null);
+            JsonNode data = null;
+            switch (api)
+            {
+                case "mc/member/getMemberDetail":
+                    data = body["phone"] != null ? Find(weimob["members"], "phone", body["phone"]) : Find(weimob["members"], "code", body["code"]);
+                    break;
+                case "uc/user/getUserInfo":
+                    data = Find(weimob["users"], "wid", body["wid"]);
+                    break;
+                case "ec/guide/getCustomerGuider":
+                    data = Find(weimob["guides"], "customerWid", body["customerWid"]);
+                    break;
+                case "ec/merchant/queryStoreList":
+                    int pageNum = int.Parse(body["pageNum"].ToString()), pageSize = int.Parse(body["pageSize"].ToString());
+                    JsonArray stores = weimob["stores"].AsArray();
+                    data = new JsonObject
+                    {
+                        ["pageList"] = new JsonArray(stores.Skip((pageNum - 1) * pageSize).Take(pageSize).Select(store => store.DeepClone()).ToArray()),
+                        ["totalCount"] = stores.Count
+                    };
+                    break;
+            }
+            return data == null ? WeimobAnswer(40004, "not found", null) : WeimobAnswer(0, "success", data.DeepClone());
+        }
+
+        private static JsonObject WeimobAnswer(int errcode, string errmsg, JsonNode data)
+        {
+            JsonObject answer = new JsonObject { ["code"] = new JsonObject { ["errcode"] = errcode, ["errmsg"] = errmsg } };
+            if (data != null)
+                answer["data"] = data;
+            return answer;
+        }
+        #endregion
+
+        /// <summary>
+        /// 列表中字段等于该值的第一项，没有时为 null
+        /// </summary>
+        private static JsonNode Find(JsonNode list, string field, JsonNode value)
+        {
+            return list.AsArray().FirstOrDefault(item => item[field] != null && value != null && item[field].ToString() == value.ToString());
+        }
+    }
+}
