@@ -1,11 +1,14 @@
-// Stand-in for the platforms' open API servers (Weimob): one HttpListener on a loopback address
+// Stand-in for the platforms' open API servers (Weimob, YouZan fusion connector): one HttpListener on a loopback address
 // that answers from the data file platforms.json, computing each answer from the request and the
 // data. The fixed https hosts that the plug-ins name are mapped onto it with
-// WebRequest.RegisterPrefix, so no request leaves this machine.
+// WebRequest.RegisterPrefix, and YouZan's gateway is the AppSettings key YouZanYongHeUrl, so no
+// request leaves this machine.
 using System;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
@@ -66,6 +69,8 @@ namespace Stubs
                     JsonObject answer = null;
                     if (path.StartsWith("/api/1_0/"))
                         answer = Weimob(request.QueryString["accesstoken"], path.Substring("/api/1_0/".Length), JsonNode.Parse(body));
+                    if (path == "/open/gateway/MemberReverseDecodeRest/v1")
+                        answer = YouZan(request.Headers, JsonNode.Parse(body));
                     if (answer == null)
                     {
                         context.Response.StatusCode = 404;
@@ -124,6 +129,35 @@ namespace Stubs
             if (data != null)
                 answer["data"] = data;
             return answer;
+        }
+        #endregion
+
+        #region 有赞融合舱
+        /// <summary>
+        /// 解密会员码：验证 SHA1withRSA 签名（app-id、nonce、sign-type、ts），按 keyword 返回手机与 outOpenId
+        /// </summary>
+        private static JsonObject YouZan(NameValueCollection headers, JsonNode body)
+        {
+            JsonNode youzan = Data["youzan"];
+            JsonNode app = Find(youzan["apps"], "appId", headers["app-id"]);
+            if (app == null)
+                return YouZanAnswer(4001, "unknown app-id", null);
+            string content = "app-id=" + headers["app-id"] + "&nonce=" + headers["nonce"] + "&sign-type=" + headers["sign-type"] + "&ts=" + headers["ts"];
+            using (RSA rsa = RSA.Create())
+            {
+                rsa.ImportSubjectPublicKeyInfo(Convert.FromBase64String(app["publicKey"].ToString()), out _);
+                if (!rsa.VerifyData(Encoding.UTF8.GetBytes(content), Convert.FromBase64String(headers["sign"] ?? ""), HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1))
+                    return YouZanAnswer(4002, "invalid sign", null);
+            }
+            JsonNode member = Find(youzan["members"], "keyword", body["keyword"]);
+            if (member == null)
+                return YouZanAnswer(4004, "unknown keyword", null);
+            return YouZanAnswer(200, "success", new JsonObject { ["mobile"] = member["mobile"].ToString(), ["outOpenId"] = member["outOpenId"].ToString() });
+        }
+
+        private static JsonObject YouZanAnswer(int code, string message, JsonNode data)
+        {
+            return new JsonObject { ["code"] = code, ["success"] = code == 200, ["message"] = message, ["data"] = data };
         }
         #endregion
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data;
 using System.Net;
 using System.Net.Sockets;
@@ -16,6 +17,7 @@ namespace Torvoza.Eip.Tests
         protected PlatformTest()
         {
             PlatformServer.Start(Url, "platforms.json");
+            ConfigurationManager.AppSettings["YouZanYongHeUrl"] = Url.TrimEnd('/');
         }
 
         private static int FreePort()

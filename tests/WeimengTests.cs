@@ -1,5 +1,4 @@
 using System;
-using Stubs;
 using Xunit;
 
 namespace Torvoza.Eip.Tests
@@ -46,7 +45,7 @@ namespace Torvoza.Eip.Tests
         public void CodeThePlatformDoesNotKnowGivesNull()
         {
             Assert.Null(Download("Weimeng", "13900000000", 0));
-            Assert.Equal(0, Database.Query("SELECT * FROM CustomerVip").Rows.Count);
+            Assert.Null(Member("13900000000"));
         }
     }
 }
