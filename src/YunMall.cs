@@ -34,7 +34,7 @@ namespace Torvoza.Eip
             int scanType = ConvertService.ConvertToInt(args["ScanType"]);
             // The ORDER BY prefers Status 正常, then blank, then anything else, so a voided row is
             // returned only when nothing better is linked to this UID.
-            DataTable tb = Generic.GetTableData("CustomerVip", "TOP 1 Vip ", $" AND YunMallUID = '{EscapeSql(uid)}' ORDER BY CASE ISNULL(Status,'') WHEN '正常' THEN 0 WHEN '' THEN 1 ELSE 2 END ").Tables[0];
+            DataTable tb = Generic.GetTableData("CustomerVip", "TOP 1 Vip, MobileTel ", $" AND YunMallUID = '{EscapeSql(uid)}' ORDER BY CASE ISNULL(Status,'') WHEN '正常' THEN 0 WHEN '' THEN 1 ELSE 2 END ").Tables[0];
             if (GenericCommon.IsHasRow(tb))//代表本地存在会员信息
             {
                 //手机卡返回会员 会员卡返回卡号
@@ -68,7 +68,7 @@ namespace Torvoza.Eip
                     // Active local members are matched by phone against MobileTel, Tel or Vip. TOP
                     // 1 limits this to one row, so the multi-row branch below is reached only if
                     // the lookup returns more than one.
-                    tb = Generic.GetTableData("CustomerVip", "TOP 1 Vip ", " AND Status = '正常' AND (MobileTel = '" + EscapeSql(strMobile) + "' OR Tel = '" + EscapeSql(strMobile) + "' OR Vip = '" + EscapeSql(strMobile) + "') ").Tables[0];
+                    tb = Generic.GetTableData("CustomerVip", "TOP 1 Vip, MobileTel, VipGrade ", " AND Status = '正常' AND (MobileTel = '" + EscapeSql(strMobile) + "' OR Tel = '" + EscapeSql(strMobile) + "' OR Vip = '" + EscapeSql(strMobile) + "') ").Tables[0];
 
                     string vipGrade = string.Empty;
                     //查询会员等级
