@@ -1,9 +1,10 @@
-// Stand-in for the platforms' open API servers (Weimob, YouZan fusion connector): one HttpListener on a loopback address
+// Stand-in for the platforms' open API servers (Weimob, YouZan fusion connector, YunMall): one HttpListener on a loopback address
 // that answers from the data file platforms.json, computing each answer from the request and the
 // data. The fixed https hosts that the plug-ins name are mapped onto it with
 // WebRequest.RegisterPrefix, and YouZan's gateway is the AppSettings key YouZanYongHeUrl, so no
 // request leaves this machine.
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
@@ -41,7 +42,7 @@ namespace Stubs
             listener.Prefixes.Add(baseUrl + "/");
             listener.Start();
             Task.Run(Serve);
-            foreach (string host in new[] { "https://dopen.weimob.com" })
+            foreach (string host in new[] { "https://dopen.weimob.com", "https://openapi.ym.qq.com", "https://openapi.qa.ym.qq.com" })
                 WebRequest.RegisterPrefix(host, new Loopback());
         }
 
@@ -71,6 +72,8 @@ namespace Stubs
                         answer = Weimob(request.QueryString["accesstoken"], path.Substring("/api/1_0/".Length), JsonNode.Parse(body));
                     if (path == "/open/gateway/MemberReverseDecodeRest/v1")
                         answer = YouZan(request.Headers, JsonNode.Parse(body));
+                    if (path == "/gateway")
+                        answer = YunMall(request.QueryString, body);
                     if (answer == null)
                     {
                         context.Response.StatusCode = 404;
@@ -158,6 +161,53 @@ namespace Stubs
         private static JsonObject YouZanAnswer(int code, string message, JsonNode data)
         {
             return new JsonObject { ["code"] = code, ["success"] = code == 200, ["message"] = message, ["data"] = data };
+        }
+        #endregion
+
+        #region 云Mall
+        /// <summary>
+        /// 网关：验证 sropSign（MD5，secret + 排序后的 key=value& + secret，含 sropRaw 即请求体），按 sropApi 分发
+        /// </summary>
+        private static JsonObject YunMall(NameValueCollection query, string body)
+        {
+            JsonNode yunmall = Data["yunmall"];
+            JsonNode app = Find(yunmall["apps"], "appKey", query["sropAppKey"]);
+            if (app == null)
+                return YunMallAnswer("app_not_found", null);
+            string secret = app["appSecret"].ToString();
+            Dictionary<string, string> signed = new[] { "sropApi", "sropApiVersion", "sropAppKey", "sropVersion", "sropTimestamp" }.ToDictionary(key => key, key => query[key]);
+            signed["sropRaw"] = body;
+            string pairs = string.Join("&", signed.OrderBy(pair => pair.Key, StringComparer.Ordinal).Select(pair => pair.Key + "=" + pair.Value));
+            if (query["sropSign"] != Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(secret + pairs + secret))).ToLower())
+                return YunMallAnswer("sign_error", null);
+
+            JsonNode request = JsonNode.Parse(body);
+            if (request["saasId"].ToString() != yunmall["saasId"].ToString())
+                return YunMallAnswer("saas_not_found", null);
+            JsonNode user = Find(yunmall["users"], "uid", request["uid"]);
+            JsonNode level = user == null ? null : Find(yunmall["levels"], "levelId", user["levelId"]);
+            switch (query["sropApi"].Split('.').Last())
+            {
+                case "queryUserCoreInfo":
+                    return user == null ? YunMallAnswer("user_not_found", null) : YunMallAnswer("success", new JsonObject { ["userCoreDTO"] = user.DeepClone() });
+                case "queryLevelByUidAndLevelType":
+                    return user == null ? YunMallAnswer("user_not_found", null)
+                        : YunMallAnswer("success", new JsonObject { ["isMember"] = level != null, ["memberLevelRecord"] = level == null ? null : level.DeepClone() });
+                case "queryMemberLevelList":
+                    return YunMallAnswer("success", new JsonObject { ["memberLevelDTOList"] = new JsonArray(yunmall["levels"].AsArray()
+                        .Where(item => item["levelTitle"].ToString() == request["levelTitle"].ToString()).Select(item => item.DeepClone()).ToArray()) });
+                case "adjustLevelForMember":
+                    if (user == null || Find(yunmall["levels"], "levelId", request["levelId"]) == null)
+                        return YunMallAnswer("level_not_found", null);
+                    user["levelId"] = request["levelId"].ToString();
+                    return YunMallAnswer("success", new JsonObject());
+            }
+            return YunMallAnswer("api_not_found", null);
+        }
+
+        private static JsonObject YunMallAnswer(string code, JsonNode data)
+        {
+            return new JsonObject { ["code"] = code, ["data"] = data };
         }
         #endregion
 
