@@ -1,8 +1,8 @@
-// Stand-in for the platforms' open API servers (Weimob, YouZan fusion connector, YunMall): one HttpListener on a loopback address
-// that answers from the data file platforms.json, computing each answer from the request and the
-// data. The fixed https hosts that the plug-ins name are mapped onto it with
-// WebRequest.RegisterPrefix, and YouZan's gateway is the AppSettings key YouZanYongHeUrl, so no
-// request leaves this machine.
+// Stand-in for the platforms' open API servers (Weimob, YouZan fusion connector, YunMall): one
+// HttpListener on a loopback address that answers from the data file platforms.json, computing each
+// answer from the request and the data. The fixed https hosts that the plug-ins name are mapped onto
+// it with WebRequest.RegisterPrefix, and YouZan's gateway is the AppSettings key YouZanYongHeUrl, so
+// no request leaves this machine.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
