@@ -216,7 +216,7 @@ namespace Stubs
         /// </summary>
         private static JsonNode Find(JsonNode list, string field, JsonNode value)
         {
-            return list.AsArray().FirstOrDefault(item => item[field] != null && value != null && item[field].ToString() == value.ToString());
+            return list.AsArray().FirstOrDefault(item => item[field] != null && value != null && value.ToString() != "" && item[field].ToString() == value.ToString());
         }
     }
 }
