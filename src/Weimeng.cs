@@ -108,6 +108,10 @@ namespace Torvoza.Eip
                             all = b;
                         }
                     }
+                    // Until the grade group below picks one, the first remaining candidate is the
+                    // local member that gets linked.
+                    vipCode = ConvertService.ConvertToString(all.First()["Vip"]).Trim();
+                    tel = ConvertService.ConvertToString(all.First()["MobileTel"]).Trim();
 
                     // 同一个微盟号绑定了多张会员卡的，按会员等级组中的等级选择绑定的会员卡。
                     string vipGradeGroup = BusinessCommon.GetChannelOption("Cust_VIPGradeGroup", GlobalObject.ShopID);
@@ -125,8 +129,7 @@ namespace Torvoza.Eip
                             VipGrade = Grade["VipGrade"],
                             NotIntegral = Grade["NotIntegral"]
                         }).OrderByDescending(x => string.IsNullOrWhiteSpace(ConvertService.ConvertToString(x.VipGrade))).OrderBy(x => ConvertService.ConvertToBool(x.NotIntegral)).FirstOrDefault();
-                        // When the join is empty, vipCode and tel keep their earlier values. These
-                        // come from the platform response, not from a local row.
+                        // When the join is empty, vipCode and tel keep the first candidate's values.
                         if (c != null)
                         {
                             vipCode = ConvertService.ConvertToString(c.Vip).Trim();

@@ -42,6 +42,16 @@ namespace Torvoza.Eip.Tests
         }
 
         [Fact]
+        public void SeveralLocalMatchesOutsideTheGradeGroupLinkALocalMember()
+        {
+            AddMember("V0001", "13800000001", "旧卡");
+            AddMember("V0002", "13800000001", "旧卡");
+
+            Assert.Equal("V0001", Download("Weimeng", "13800000001", 1));
+            Assert.Equal("20001", Member("V0001")["wid"]);
+        }
+
+        [Fact]
         public void CodeThePlatformDoesNotKnowGivesNull()
         {
             Assert.Null(Download("Weimeng", "13900000000", 0));
