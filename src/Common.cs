@@ -163,8 +163,8 @@ namespace Torvoza.Eip
             sb.Append("{");
             foreach (KeyValuePair<string, string> key in data)
             {
-                // Keys and values are written as they are, each followed by a comma.
-                sb.AppendFormat("\"{0}\":\"{1}\",", key.Key, key.Value);
+                // Keys and values are written as escaped JSON strings, each followed by a comma.
+                sb.AppendFormat("{0}:{1},", Newtonsoft.Json.JsonConvert.ToString(key.Key), Newtonsoft.Json.JsonConvert.ToString(key.Value));
             }
             // Drops the trailing comma after the last pair; this is only reached with at least one
             // pair, so the length never goes below one.

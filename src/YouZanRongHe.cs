@@ -88,11 +88,12 @@ namespace Torvoza.Eip
                 GenericObject.WriteTextLog("\r\n--------***接口调用日志***--------#解密二维码一维码#操作结束(有赞融合舱)");
                 return jsResult;
             }
-            catch (Exception)
+            catch (Exception E)
             {
+                GenericObject.WriteTextLog("YouZanRongHe(DecodeMemberCode)" + E.ToString());
             }
-            // Any exception during decode, including network and deserialisation errors, ends up
-            // here as null.
+            // Any exception during decode, including network and deserialisation errors, is logged
+            // and ends up here as null.
             return null;
         }
         #endregion
@@ -211,12 +212,13 @@ namespace Torvoza.Eip
                 }
             }
 
-            // Streams and the response are closed manually without try/finally, so an exception
-            // from GetResponse, for example on a non-2xx status, propagates to the caller.
+            // The streams are closed manually without try/finally, so an exception from
+            // GetResponse, for example on a non-2xx status, propagates to the caller; the response
+            // is disposed when the method ends, also when reading it throws.
             Stream postData = httpCom.GetRequestStream();
             postData.Write(buf, 0, buf.Length);
             postData.Close();
-            HttpWebResponse httpComResponse = (HttpWebResponse)httpCom.GetResponse();
+            using HttpWebResponse httpComResponse = (HttpWebResponse)httpCom.GetResponse();
             Stream responseStream = httpComResponse.GetResponseStream();
             StreamReader httpComStreamReader = new StreamReader(responseStream, Encoding.GetEncoding("utf-8"));
             string strRet = httpComStreamReader.ReadToEnd();

@@ -270,8 +270,7 @@ namespace Torvoza.Eip
         private static string CallApi(string methodName, string json)
         {
             // The body is normalised to compact JSON before signing. sropRaw must be
-            // byte-identical to the posted body, and removing spaces here also alters spaces
-            // inside string values.
+            // byte-identical to the posted body.
             Dictionary<string, object> jsDict = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(json);
             if (jsDict == null)
             {
@@ -289,7 +288,7 @@ namespace Torvoza.Eip
                 { "sropAppKey", AppKey },
                 { "sropVersion", "1.0.0" },
                 { "sropTimestamp", ts },
-                { "sropRaw", json.Replace(" ", "") }
+                { "sropRaw", json }
             };
             string sopSign = GetSign (sParas, AppSecret);
             string RequestUrl = BaseUrl;
