@@ -59,8 +59,7 @@ namespace Torvoza.Eip
             string pwd = (100000 + BitConverter.ToUInt32(randomBytes, 0) % 899999).ToString();
             // The stored value is the MD5 of member number plus digits, not the digits themselves,
             // so the plain value is lost once this returns.
-            pwd = CreateMd5Password(vip, pwd, false);
-            return pwd;
+            return CreateMd5Password(vip, pwd, false);
         }
 
         /// <summary>
@@ -72,7 +71,6 @@ namespace Torvoza.Eip
         /// <returns></returns>
         private static string CreateMd5Password(string vip, string pswString, bool isDefault)
         {
-            string password = "";
             string takePassword = pswString;
             //使用默认密码888888
             if (isDefault)
@@ -82,8 +80,7 @@ namespace Torvoza.Eip
             // Both parts are trimmed and concatenated before hashing, e.g. member "V001" with the
             // default gives the hash of "V001888888"; changing the order or the trimming changes
             // every stored password.
-            password = GenericObject.ToMd5(vip.Trim() + takePassword.Trim(), 32);
-            return password;
+            return GenericObject.ToMd5(vip.Trim() + takePassword.Trim(), 32);
         }
 
         /// <summary>
@@ -189,7 +186,7 @@ namespace Torvoza.Eip
             // When the grade option spans more than one grade group, no single default exists and
             // an empty string is returned.
             if (dt.DefaultView.ToTable(true, "VipGradeGroup").Rows.Count > 1)
-                return ("");
+                return "";
             var grades = from q in dt.AsEnumerable() where q.Field<bool>("IsDefault") select q.Field<string>("VIPGrade");
             // With no row flagged as default the result is an empty string, never null.
             return grades.Distinct().FirstOrDefault() ?? "";
@@ -288,7 +285,7 @@ namespace Torvoza.Eip
             try
             {
                 // Each field is decoded separately, so one bad value does not stop the others.
-                return encrypt.Decode(decryptString); ;
+                return encrypt.Decode(decryptString);
             }
             catch
             {
