@@ -95,17 +95,17 @@ namespace Torvoza.Eip
                     // the candidates, and no grade match leaves the candidates unchanged.
                     if (!string.IsNullOrWhiteSpace(rankName))
                     {
-                        var b = all.Where(x => ConvertService.ConvertToString(x["VipGrade"]).Equals(rankName));
-                        if (b.Count() > 0)
+                        var sameGrade = all.Where(x => ConvertService.ConvertToString(x["VipGrade"]).Equals(rankName));
+                        if (sameGrade.Count() > 0)
                         {
-                            if (b.Count() == 1)
+                            if (sameGrade.Count() == 1)
                             {
-                                vipCode = ConvertService.ConvertToString(b.First()["Vip"]).Trim();
-                                tel = ConvertService.ConvertToString(b.First()["MobileTel"]).Trim();
+                                vipCode = ConvertService.ConvertToString(sameGrade.First()["Vip"]).Trim();
+                                tel = ConvertService.ConvertToString(sameGrade.First()["MobileTel"]).Trim();
                                 Torvoza.Fgs.Agent.CustomerVip.ModifyWidByVIP(wid, vipCode);
                                 return scanType == 0 ? tel : vipCode;
                             }
-                            all = b;
+                            all = sameGrade;
                         }
                     }
                     // Until the grade group below picks one, the first remaining candidate is the
@@ -122,7 +122,7 @@ namespace Torvoza.Eip
                     {
                         EnumerableRowCollection<DataRow> vipGrades = GenericBusiness.GetTableData("VipGrade", "VipGrade, NotIntegral",
                             " AND VipGradeGroup = '" + vipGradeGroup.Replace("'", "''") + "' ").AsEnumerable();
-                        var c = all.Join(vipGrades, VIP => VIP["VipGrade"].ToString(), Grade => Grade["VipGrade"].ToString(), (VIP, Grade) => new
+                        var groupPick = all.Join(vipGrades, VIP => VIP["VipGrade"].ToString(), Grade => Grade["VipGrade"].ToString(), (VIP, Grade) => new
                         {
                             Vip = ConvertService.ConvertToString(VIP["Vip"]),
                             MobileTel = VIP["MobileTel"],
@@ -130,10 +130,10 @@ namespace Torvoza.Eip
                             NotIntegral = Grade["NotIntegral"]
                         }).OrderByDescending(x => string.IsNullOrWhiteSpace(ConvertService.ConvertToString(x.VipGrade))).OrderBy(x => ConvertService.ConvertToBool(x.NotIntegral)).FirstOrDefault();
                         // When the join is empty, vipCode and tel keep the first candidate's values.
-                        if (c != null)
+                        if (groupPick != null)
                         {
-                            vipCode = ConvertService.ConvertToString(c.Vip).Trim();
-                            tel = ConvertService.ConvertToString(c.MobileTel).Trim();
+                            vipCode = ConvertService.ConvertToString(groupPick.Vip).Trim();
+                            tel = ConvertService.ConvertToString(groupPick.MobileTel).Trim();
                         }
                     }
                     Torvoza.Fgs.Agent.CustomerVip.ModifyWidByVIP(wid, vipCode);
@@ -152,24 +152,24 @@ namespace Torvoza.Eip
                 {
                     nwRow["RZT_Source"] = "weimeng";
                 }
-                DateTime Input_Date = Torvoza.Com.Agent.Common.GetServerDate();
+                DateTime inputDate = Torvoza.Com.Agent.Common.GetServerDate();
                 DateTime cardPublishTime = Common.ConvertStringToDateTime(ConvertService.ConvertToString(data["cardPublishTime"]));
                 // A publish time that is missing or cannot be parsed comes back as the min or max
                 // date. In that case the server date is used instead.
                 if (cardPublishTime == DateTime.MinValue || cardPublishTime == DateTime.MaxValue)
                 {
-                    cardPublishTime = Input_Date;
+                    cardPublishTime = inputDate;
                 }
                 nwRow["BegainDate"] = cardPublishTime.Date;
                 // Sets the expiry to the same day in the year 2999. For example, a card published
                 // on 2020-05-06 gets 979 years added and expires on 2999-05-06. If the publish
                 // year is 2999 or later, one year is added instead, so the expiry is always after
                 // the start date.
-                int c1 = 2999 - cardPublishTime.Year;
-                if (!(c1 > 0))
-                    c1 = 1;
-                DateTime ExpireDate = cardPublishTime.Date.AddYears(c1);
-                nwRow["ExpireDate"] = ExpireDate.Date;
+                int years = 2999 - cardPublishTime.Year;
+                if (!(years > 0))
+                    years = 1;
+                DateTime expireDate = cardPublishTime.Date.AddYears(years);
+                nwRow["ExpireDate"] = expireDate.Date;
 
                 string name = ConvertService.ConvertToString(data["name"]);
                 // When the member has no name, the nickname from the user's linked sources is
@@ -177,14 +177,14 @@ namespace Torvoza.Eip
                 // stays empty.
                 if (string.IsNullOrWhiteSpace(name))
                 {
-                    JObject jsonRes1 = GetUserInfoByWid(wid);
+                    JObject userRes = GetUserInfoByWid(wid);
 
-                    if (jsonRes1 != null && jsonRes1["data"] != null && ConvertService.ConvertToInt64(jsonRes1["code"]["errcode"]) == 0)
+                    if (userRes != null && userRes["data"] != null && ConvertService.ConvertToInt64(userRes["code"]["errcode"]) == 0)
                     {
-                        JToken data1 = jsonRes1["data"];
-                        if (data1 != null)
+                        JToken userData = userRes["data"];
+                        if (userData != null)
                         {
-                            JToken sources = data1["sourceObjectList"];
+                            JToken sources = userData["sourceObjectList"];
 
                             if (sources != null)
                             {
@@ -215,17 +215,17 @@ namespace Torvoza.Eip
                 nwRow["BirthDate"] = birthday;
                 nwRow["Constellation"] = Common.GetConstellation(birthday);
 
-                JObject jsonRes2 = GetCustomerGuiderByWid(wid);
+                JObject guiderRes = GetCustomerGuiderByWid(wid);
 
-                if (jsonRes2 != null && jsonRes2["data"] != null && ConvertService.ConvertToInt64(jsonRes2["code"]["errcode"]) == 0)
+                if (guiderRes != null && guiderRes["data"] != null && ConvertService.ConvertToInt64(guiderRes["code"]["errcode"]) == 0)
                 {
-                    JToken data2 = jsonRes2["data"];
-                    if (data2 != null)
+                    JToken guider = guiderRes["data"];
+                    if (guider != null)
                     {
                         // The sales guide's job number fills both salesman fields. If the guide
                         // lookup fails, both are left unset.
-                        nwRow["BusinessManID"] = ConvertService.ConvertToString(data2["jobNumber"]);
-                        nwRow["MaiBuisnessManID"] = ConvertService.ConvertToString(data2["jobNumber"]);
+                        nwRow["BusinessManID"] = ConvertService.ConvertToString(guider["jobNumber"]);
+                        nwRow["MaiBuisnessManID"] = ConvertService.ConvertToString(guider["jobNumber"]);
                     }
                 }
 
@@ -238,10 +238,10 @@ namespace Torvoza.Eip
                     nwRow["Operator"] = GlobalObject.UserID;
                 nwRow["JBUser"] = GlobalObject.UserName;
                 nwRow["PostUser"] = GlobalObject.UserID;
-                nwRow["Input_Date"] = Input_Date;
-                nwRow["UpdateTime"] = Input_Date;
-                nwRow["PostedDate"] = Input_Date;
-                nwRow["BegainDate"] = Input_Date.Date;
+                nwRow["Input_Date"] = inputDate;
+                nwRow["UpdateTime"] = inputDate;
+                nwRow["PostedDate"] = inputDate;
+                nwRow["BegainDate"] = inputDate.Date;
                 nwRow["isExchange"] = 0;
                 nwRow["Status"] = "正常";
                 nwRow["Remark"] = "拉取微盟会员自动生成";
@@ -253,11 +253,11 @@ namespace Torvoza.Eip
                 string storeId = ConvertService.ConvertToString(data["storeId"]);
                 if (!string.IsNullOrWhiteSpace(storeId))
                 {
-                    JObject jsonRes3 = GetStoreList(1, 20);
+                    JObject storeRes = GetStoreList(1, 20);
 
-                    if (jsonRes3 != null && jsonRes3["data"] != null && ConvertService.ConvertToInt64(jsonRes3["code"]["errcode"]) == 0)
+                    if (storeRes != null && storeRes["data"] != null && ConvertService.ConvertToInt64(storeRes["code"]["errcode"]) == 0)
                     {
-                        var pageList = jsonRes3["data"]["pageList"];
+                        var pageList = storeRes["data"]["pageList"];
 
                         foreach (JToken store in pageList)
                         {
@@ -267,7 +267,7 @@ namespace Torvoza.Eip
                                 break;
                             }
                         }
-                        int totalCount = ConvertService.ConvertToInt(jsonRes3["data"]["totalCount"]);
+                        int totalCount = ConvertService.ConvertToInt(storeRes["data"]["totalCount"]);
 
                         // Page 1 has already been searched. Later pages are fetched only when the
                         // store was not found and more than one page of 20 exists.
@@ -283,11 +283,11 @@ namespace Torvoza.Eip
 
                             for (int i = 2; i <= totalPage; i++)
                             {
-                                jsonRes3 = GetStoreList(i, 20);
+                                storeRes = GetStoreList(i, 20);
 
-                                if (jsonRes3 != null && jsonRes3["data"] != null && ConvertService.ConvertToInt64(jsonRes3["code"]["errcode"]) == 0)
+                                if (storeRes != null && storeRes["data"] != null && ConvertService.ConvertToInt64(storeRes["code"]["errcode"]) == 0)
                                 {
-                                    pageList = jsonRes3["data"]["pageList"];
+                                    pageList = storeRes["data"]["pageList"];
 
                                     foreach (JToken store in pageList)
                                     {
@@ -449,7 +449,7 @@ namespace Torvoza.Eip
 
         #region private static void GetToken()
         /// <summary>
-        /// 获取Toekn
+        /// 获取Token
         /// </summary>
         private static void GetToken()
         {
@@ -507,7 +507,7 @@ namespace Torvoza.Eip
             streamReader.Close();
             responseStream.Close();
             GenericObject.WriteTextLog("\r\n--------***接口调用日志***--------#请求接口#完成#结果" + res);
-            // 返回为JSTON,JSON.net解析可以解析Object[]对象
+            // 返回为JSON,JSON.net解析可以解析Object[]对象
             return JsonConvert.DeserializeObject(res) as JObject;
         }
         #endregion
