@@ -57,9 +57,9 @@ namespace Torvoza.Eip
                     if (string.IsNullOrWhiteSpace(strMobile)) strMobile = code;
                     // The local member is found by the platform's outOpenId, not by mobile. An
                     // empty openId is still passed to the lookup as is.
-                    string Id = ConvertService.ConvertToString(Generic.GetScaleData("CustomerVip", "Vip", openId, "Vip"));
+                    string vip = ConvertService.ConvertToString(Generic.GetScaleData("CustomerVip", "Vip", openId, "Vip"));
                     //用户已经开通会员 直接返回code
-                    if (!string.IsNullOrWhiteSpace(ConvertService.ConvertToString(Id)))
+                    if (!string.IsNullOrWhiteSpace(vip))
                     {
                         return strMobile;
                     }
@@ -107,8 +107,8 @@ namespace Torvoza.Eip
             // is the empty string.
             if(data.DefaultView.ToTable(true, new string[] {"VipGradeGroup" }).Rows.Count>1) return "";
             // The rows must have a bool IsDefault column. A DBNull in it makes Field<bool> throw.
-            var VipGrades = data.AsEnumerable().Where(q => q.Field<bool>("IsDefault")).Select(q => q.Field<string>("VIPGrade"));
-            return VipGrades.Distinct().FirstOrDefault() ?? "";
+            var vipGrades = data.AsEnumerable().Where(q => q.Field<bool>("IsDefault")).Select(q => q.Field<string>("VIPGrade"));
+            return vipGrades.Distinct().FirstOrDefault() ?? "";
         }
         #endregion
         #region  发送请求
@@ -177,8 +177,6 @@ namespace Torvoza.Eip
             // go into the headers below, or the signature will not verify.
             string sign = this.RsaSign(paramsDict, privateKey);
             
-            string _url = sUrl;
-            
             Dictionary<string, string> dicHeaders = new Dictionary<string, string>
             {
                 { "sign-type", "RSA" },
@@ -187,7 +185,7 @@ namespace Torvoza.Eip
                 { "nonce", nonce },
                 { "app-id", appId }
             };     
-            string strPost = this.PostResponse(_url, json, dicHeaders);
+            string strPost = this.PostResponse(sUrl, json, dicHeaders);
             // A response that is not a JSON object yields null here.
             return Newtonsoft.Json.JsonConvert.DeserializeObject(strPost) as JObject;
         }
@@ -201,8 +199,7 @@ namespace Torvoza.Eip
             httpCom.Method = "POST";
             httpCom.ContentType = "application/json;charset=UTF-8";
             byte[] buf = Encoding.UTF8.GetBytes(jsonParam);
-            int lenth = buf.Length;
-            httpCom.ContentLength = lenth;
+            httpCom.ContentLength = buf.Length;
 
             if (dicHeaders != null)
             {
