@@ -73,14 +73,14 @@ namespace Torvoza.Eip
                     string vipGrade = string.Empty;
                     //查询会员等级
                     strRet = CallApi("userapi/v1/user/member/memberOpenApi/queryLevelByUidAndLevelType", "{\"saasId\":" + SaaId + ",\"uid\":\"" + uid + "\"}");
-                    JObject result1 = JsonConvert.DeserializeObject(strRet) as JObject;
-                    if (result1 != null && result1["data"] != null && ConvertService.ConvertToString(result1["code"]).Trim().ToLower() == "success")
+                    JObject levelResult = JsonConvert.DeserializeObject(strRet) as JObject;
+                    if (levelResult != null && levelResult["data"] != null && ConvertService.ConvertToString(levelResult["code"]).Trim().ToLower() == "success")
                     {
                         // The grade title is taken only when the platform says the user is a
                         // member and has a level record. Otherwise vipGrade stays empty.
-                        if (ConvertService.ConvertToBool(result1["data"]["isMember"]) && result1["data"]["memberLevelRecord"] != null)
+                        if (ConvertService.ConvertToBool(levelResult["data"]["isMember"]) && levelResult["data"]["memberLevelRecord"] != null)
                         {
-                            vipGrade = ConvertService.ConvertToString(result1["data"]["memberLevelRecord"]["levelTitle"]);
+                            vipGrade = ConvertService.ConvertToString(levelResult["data"]["memberLevelRecord"]["levelTitle"]);
                         }
                     }
                     //判断当前会员是否存在
@@ -103,23 +103,23 @@ namespace Torvoza.Eip
                             {
                                 // When several rows match, narrow them to rows whose grade equals
                                 // the platform's level title. Exactly one match wins outright.
-                                var fil = filData.Where(x => ConvertService.ConvertToString(x["VipGrade"]).Equals(vipGrade));
-                                if (fil.Count() > 0)
+                                var sameGrade = filData.Where(x => ConvertService.ConvertToString(x["VipGrade"]).Equals(vipGrade));
+                                if (sameGrade.Count() > 0)
                                 {
-                                    if (fil.Count() == 1)
+                                    if (sameGrade.Count() == 1)
                                     {
-                                        strVip = ConvertService.ConvertToString(fil.First()["Vip"]).Trim();
-                                        strMobile = ConvertService.ConvertToString(fil.First()["MobileTel"]).Trim();
+                                        strVip = ConvertService.ConvertToString(sameGrade.First()["Vip"]).Trim();
+                                        strMobile = ConvertService.ConvertToString(sameGrade.First()["MobileTel"]).Trim();
                                         Generic.UpdataFileValueWhere("CustomerVip", "YunMallUID", uid, "string", "Vip", strVip, "string");
                                         return scanType == 0 ? strMobile : strVip;
                                     }
-                                    else filData = fil;
+                                    else filData = sameGrade;
                                 }
                             }
                             // Grades are looked up in the shop's configured grade group. Rows
                             // whose grade is outside that group drop out of the join.
-                            var cVipGradeGroup = BusinessCommon.GetChannelOption("Cust_VIPGradeGroup", GlobalObject.ShopID);
-                            var grades = Regent.LocalBusiness.GenericBusiness.GetTableData("VipGrade", "VipGrade, NotIntegral", $" AND VipGradeGroup = '{cVipGradeGroup}' ").AsEnumerable();
+                            var vipGradeGroup = BusinessCommon.GetChannelOption("Cust_VIPGradeGroup", GlobalObject.ShopID);
+                            var grades = Regent.LocalBusiness.GenericBusiness.GetTableData("VipGrade", "VipGrade, NotIntegral", $" AND VipGradeGroup = '{vipGradeGroup}' ").AsEnumerable();
                             var joined = filData
                                 .Join(grades,
                                      VIP => VIP["VipGrade"].ToString(),
@@ -218,11 +218,11 @@ namespace Torvoza.Eip
                             {
                                 // 调整会员等级
                                 strRet = CallApi("userapi/v1/user/member/memberOpenApi/queryMemberLevelList", "{\"saasId\":" + SaaId + ",\"levelTitle\":\"" + vipGrade + "\"}");
-                                JObject jResult1 = JsonConvert.DeserializeObject(strRet) as JObject;
-                                if (jResult1 != null && jResult1["data"] != null && ConvertService.ConvertToString(jResult1["code"]).Trim().ToLower() == "success"
-                                    && jResult1["data"]["memberLevelDTOList"] != null && jResult1["data"]["memberLevelDTOList"].Count() >0)
+                                JObject levelListResult = JsonConvert.DeserializeObject(strRet) as JObject;
+                                if (levelListResult != null && levelListResult["data"] != null && ConvertService.ConvertToString(levelListResult["code"]).Trim().ToLower() == "success"
+                                    && levelListResult["data"]["memberLevelDTOList"] != null && levelListResult["data"]["memberLevelDTOList"].Count() >0)
                                 {
-                                    var levelId = ConvertService.ConvertToString(jResult1["data"]["memberLevelDTOList"][0]["levelId"]);
+                                    var levelId = ConvertService.ConvertToString(levelListResult["data"]["memberLevelDTOList"][0]["levelId"]);
                                     strRet = CallApi("userapi/v1/user/member/memberOpenApi/adjustLevelForMember", "{\"saasId\":" + SaaId + ",\"uid\":\"" + uid + "\",\"levelId\":\"" + levelId + "\",\"isAlwaysEffective\":1,\"operatorUid\":\"" + SaaId + "\"}");
                                 }
                             }
@@ -291,15 +291,15 @@ namespace Torvoza.Eip
                 { "sropRaw", json }
             };
             string sopSign = GetSign (sParas, AppSecret);
-            string RequestUrl = BaseUrl;
+            string requestUrl = BaseUrl;
             // AppSettings IsDebugYunMall switches requests to the test gateway.
             if (ConvertService.ConvertToBool(System.Configuration.ConfigurationManager.AppSettings["IsDebugYunMall"]))
             {
-                RequestUrl = DebugBaseUrl;
+                requestUrl = DebugBaseUrl;
             }
-            string _url = RequestUrl + "?sropApiVersion=1.0.0&sropVersion=1.0.0&sropAppKey=" + AppKey + "&sropSign=" + sopSign + "&sropTimestamp=" + ts + "&sropApi=" + methodName.Replace("/", ".");
+            string url = requestUrl + "?sropApiVersion=1.0.0&sropVersion=1.0.0&sropAppKey=" + AppKey + "&sropSign=" + sopSign + "&sropTimestamp=" + ts + "&sropApi=" + methodName.Replace("/", ".");
             Dictionary<string, string> dicHeaders = new Dictionary<string, string> { { "tversion", "152-promotion-openapi" }  };
-            return PostResponse(_url, json, dicHeaders);
+            return PostResponse(url, json, dicHeaders);
         }
 
         private static string GetSign(IDictionary<string, string> parameters, string app_Secret)
@@ -341,8 +341,7 @@ namespace Torvoza.Eip
             httpCom.Method = "POST";
             httpCom.ContentType = "application/json;charset=UTF-8";
             byte[] buf = Encoding.UTF8.GetBytes(jsonParam);
-            int lenth = buf.Length;
-            httpCom.ContentLength = lenth;
+            httpCom.ContentLength = buf.Length;
 
             if (dicHeaders != null)
             {
